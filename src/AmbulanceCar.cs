@@ -51,6 +51,7 @@ public class AmbulanceCar : MonoBehaviour
         this.crazedRotationTime += 3f;
         lightTimer = 0.2f;
         SwitchLights();
+        SirenSource.Play();
     }
 
     void SwitchLights()

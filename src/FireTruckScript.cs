@@ -65,7 +65,7 @@ public class FireTruckScript : MonoBehaviour {
 		// Only a new spell resets the angle and direction and starts the siren. A coin mid-spell
 		// just adds 3 s.
 		if(crazedRotationTime == 0){
-			rotation = LadderInstanceTransform.rotation.eulerAngles.x;
+			rotation = LadderInstanceTransform.rotation.eulerAngles.y;
 			positiveRotation = Random.Range(0, 2) == 1;
 			SwitchLights();
 			SirenSource.Play();

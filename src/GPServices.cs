@@ -223,7 +223,7 @@ public class GPServices : MonoBehaviour {
 	DKScoreAchievement[] scoreAchievements;
 	DKScoreAchievement[] moneyAchievements;
 	bool achievementsLoadedAtleastOnce;
-	string DRIFT_POINTS_LEADERBOARD="CgkI_byNrMwKEAIQBg";
+	public string DRIFT_POINTS_LEADERBOARD="CgkI_byNrMwKEAIQBg";
 
 	string FIRST_CRASH_ACHIEVEMENT="CgkI_byNrMwKEAIQAQ";
 

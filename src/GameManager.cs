@@ -434,7 +434,7 @@ public class GameManager : MonoBehaviour {
 		}
 	}
 	public void SubmitPlayerHighScore(long highScore) {
-		SA_Singleton < GooglePlayManager >.Instance.SubmitScoreById ("YOUR_LEADERBOARD_ID", highScore);
+		SA_Singleton < GooglePlayManager >.Instance.SubmitScoreById (GPServices.GetInstance ().DRIFT_POINTS_LEADERBOARD, highScore);
 	}
 
 	public void OnVehicleEnteredDeathZone() {
