@@ -9,8 +9,13 @@ public static class Program {
 		Console.WriteLine(Game.Status());
 		string line;
 		while (Game.Manager != null && (line = Console.ReadLine()) != null) {
-			if (line.Trim() != "")
-				Console.WriteLine(Game.Do(line.Trim()) ? Game.Status() : "actions: " + Game.Actions);
+			// An error in the game's code is printed, as the engine's console would, and the game goes on.
+			try {
+				if (line.Trim() != "")
+					Console.WriteLine(Game.Do(line.Trim()) ? Game.Status() : "actions: " + Game.Actions);
+			} catch (Exception e) {
+				Console.WriteLine(e.GetType().Name + ": " + e.Message);
+			}
 		}
 		// The player leaves for the menu, which runs a second.
 		if (Game.Manager != null)
