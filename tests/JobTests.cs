@@ -26,6 +26,9 @@ public class JobTests {
 		return output.ToString();
 	}
 
+	// The physics' report of the car hitting the named object.
+	internal static void Hit(GameManager gm, string obstacle) => gm.Car.SendMessage("OnCollisionEnter", new Collision(GameObject.Find(obstacle).GetComponent<BoxCollider>()));
+
 	internal static bool Near(Vector3 a, Vector3 b) => Vector3.Distance(a, b) < 0.01f;
 
 	// Three crashes, each after the invulnerable time; the last is followed by the death screen.
@@ -172,7 +175,7 @@ public class JobTests {
 		GameManager gm = Start();
 		Material material = Game.PickedCar(gm).GetComponent<MeshRenderer>().material;
 		int range = Shader.PropertyToID("_Range");
-		gm.Car.SendMessage("OnCollisionEnter", new Collision(GameObject.Find("StaticBuilding").GetComponent<BoxCollider>()));
+		Hit(gm, "StaticBuilding");
 		Assert.True(gm.BumpAudioObject.isPlaying);
 		var seen = Enumerable.Range(0, 15).Select(i => {
 			Game.Run(Game.FrameTime);

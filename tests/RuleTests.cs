@@ -4,12 +4,10 @@ using UnityEngine;
 using Xunit;
 
 public class RuleTests {
-	static void Hit(GameManager gm, string obstacle) => gm.Car.SendMessage("OnCollisionEnter", new Collision(GameObject.Find(obstacle).GetComponent<BoxCollider>()));
-
 	[Fact]
 	public void CrashesCostLivesOnlyOffTheGroundAndOutsideTheInvulnerableTime() {
 		GameManager gm = JobTests.Start();
-		Hit(gm, "Ground");
+		JobTests.Hit(gm, "Ground");
 		Game.Do("crash");
 		Game.Do("crash");
 		Assert.Equal(2, Game.Lives(gm));
