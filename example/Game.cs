@@ -58,6 +58,9 @@ public static class Game {
 		return Enumerable.Range(0, t.childCount).Select(t.GetChild).Where(c => c.gameObject.activeSelf);
 	}
 
+	// The road pieces laid, turns and straights.
+	public static IEnumerable<Transform> Road() => Laid("Turns").Concat(Laid("Straights"));
+
 	public static int Lives(GameManager gm) => gm.Lives.Count(l => l.gameObject.activeSelf && l.localScale.x > 0.5f);
 
 	// One player action, with the frames it takes; false for an unknown one.
@@ -84,7 +87,7 @@ public static class Game {
 			gm.OnVehicleEnteredDeathZone();
 			Run(1);
 			break;
-		case "drive": gm.Car.position = Laid("Turns").Concat(Laid("Straights")).OrderBy(p => Vector3.Distance(p.position, gm.Car.position)).Last().position; break;
+		case "drive": gm.Car.position = Road().OrderBy(p => Vector3.Distance(p.position, gm.Car.position)).Last().position; break;
 		case "back": EngineHost.ReleaseKey(KeyCode.Escape); break;
 		case "continue": gm.OnContinuePressed(); break;
 		case "restart": gm.OnResetLevelButtonPressed(); break;
@@ -117,7 +120,7 @@ public static class Game {
 		GameObject ladder = GameObject.Find("Ladder(Clone)");
 		if (ladder != null)
 			status += ", ladder at " + ladder.transform.rotation.eulerAngles.y.ToString("F0") + " degrees";
-		return status + $", road {Laid("Turns").Count() + Laid("Straights").Count()} pieces, {Laid("Buildings").Count()} buildings, time scale {Time.timeScale}";
+		return status + $", road {Road().Count()} pieces, {Laid("Buildings").Count()} buildings, time scale {Time.timeScale}";
 	}
 
 	static GameObject Make(string name, Transform parent = null, float x = 0, float y = 0, float z = 0) {

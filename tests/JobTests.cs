@@ -221,7 +221,7 @@ public class JobTests {
 		Assert.All(skid.points, p => Assert.Equal(gm.Car.position, p));
 		Assert.True(skid.emitting);
 		Assert.Equal(3, Game.Lives(gm));
-		Assert.Contains(Game.Laid("Turns").Concat(Game.Laid("Straights")), p => Near(p.position, gm.CarSpawnPosition.position));
+		Assert.Contains(Game.Road(), p => Near(p.position, gm.CarSpawnPosition.position));
 	}
 
 	[Fact]
@@ -289,7 +289,7 @@ public class JobTests {
 	[Fact]
 	public void RoadIsLaidAheadOfTheCarWithBuildingsBesideIt() {
 		GameManager gm = Start();
-		var road = Game.Laid("Turns").Concat(Game.Laid("Straights")).ToList();
+		var road = Game.Road().ToList();
 		Assert.Equal(6, road.Count);
 		Assert.All(road.Where(p => !Near(p.position, gm.CarSpawnPosition.position)), p => Assert.Contains(road, q => Near(q.Find("NextPieceSpawnPoint").position, p.position)));
 		var buildings = Game.Laid("Buildings").ToList();
