@@ -204,6 +204,7 @@ public class GameManager : MonoBehaviour {
 	private void Start() {
 		var tmpScore = GameObject.Find("TempScore");
 		TempScoreMesh = tmpScore.GetComponent< TextMesh >();
+		textMeshBaseSize = TempScoreMesh.characterSize;
 
 		SmoothOutTextMesh(TempScoreMesh);
 		var scorePosTrans = carModel.transform.Find ("ScoreMeshPosition");
@@ -373,8 +374,8 @@ public class GameManager : MonoBehaviour {
 		if (TempScoreMesh == null || TempScoreMesh.gameObject == null)
 			return;
 
-		// The size state only moves forward 0 to 1 to 2, so a score that skips a band (say
-		// straight past 999) keeps the earlier size until it enters the next band.
+		// The size state only moves forward 0 to 1 to 2 until a level reset, so a score that skips a
+		// band (say straight past 999) keeps the earlier size until it enters the next band.
 		if (Score > 99 && Score <= 999 && textMeshSizeState == 0) {
 			TempScoreMesh.characterSize = 0.75f;
 			textMeshSizeState = 1;
@@ -386,6 +387,7 @@ public class GameManager : MonoBehaviour {
 	}
 
 	private int textMeshSizeState = 0;
+	private float textMeshBaseSize;
 	/* /UI */
 
 	/**
@@ -483,7 +485,7 @@ public class GameManager : MonoBehaviour {
 		// Ads only follow every second game over; then a ready interstitial is chosen at random
 		// half the time, else a Unity ad.
 		if (cnt % 2 == 0) {
-			if (UnityEngine.Random.Range (0, 2) == 1 && GPServices.GetInstance().mMobilecoreAndroid.isInterstitialReady ()) {
+			if (UnityEngine.Random.Range (0, 2) == 1 && GPServices.GetInstance().mMobilecoreAndroid != null && GPServices.GetInstance().mMobilecoreAndroid.isInterstitialReady ()) {
 				GPServices.GetInstance().mMobilecoreAndroid.ShowInterstitial ();
 			} else {
 				UnityEngine.Advertisements.Advertisement.Show ();
@@ -506,6 +508,8 @@ public class GameManager : MonoBehaviour {
 
 	public void OnResetLevelButtonPressed() {
 		/* Reset score */
+		textMeshSizeState = 0;
+		TempScoreMesh.characterSize = textMeshBaseSize;
 		SetScore(0.0f);
 		SetDifficulty(1);
 		/* Reset spawner */
@@ -542,9 +546,9 @@ public class GameManager : MonoBehaviour {
 	}
 
 	public void OnAdButtonPressed() {
-		// Falls back to the interstitial when no Unity ad is ready, or at random half the time
-		// when an interstitial is ready.
-		if (!UnityEngine.Advertisements.Advertisement.IsReady() || ((UnityEngine.Random.Range(0,2) == 1) && GPServices.GetInstance().mMobilecoreAndroid.isInterstitialReady())) 
+		// Once the Android ad object exists, falls back to the interstitial when no Unity ad is
+		// ready, or at random half the time when an interstitial is ready.
+		if (GPServices.GetInstance().mMobilecoreAndroid != null && (!UnityEngine.Advertisements.Advertisement.IsReady() || ((UnityEngine.Random.Range(0,2) == 1) && GPServices.GetInstance().mMobilecoreAndroid.isInterstitialReady()))) 
 		{
 			
 			GPServices.GetInstance ().mMobilecoreAndroid.ShowInterstitial ();

@@ -90,5 +90,7 @@ namespace UnityEngine {
 
 		// The upper bound is left out.
 		public static int Range(int min, int max) => random.Next(min, max);
+
+		public static void InitState(int seed) => random = new System.Random(seed);
 	}
 }

@@ -204,6 +204,12 @@ public class JobTests {
 		Assert.Contains("score " + score + " to CgkI_byNrMwKEAIQBg", log);
 		Assert.Contains("Analytics: gameOver driftPoints=" + score + ", replays=1", log);
 		Assert.Contains("unlock CgkI_byNrMwKEAIQAQ", log);
+		// A returning player's second game over makes GPServices, with no ad object yet; the random pick is 1.
+		gm = Start();
+		PlayerPrefs.SetInt("PlayCount", 1);
+		UnityEngine.Random.InitState(2);
+		Assert.Contains("Unity Ads: ad shown", Printed(Die));
+		Assert.True(gm.MusicButton.gameObject.activeSelf);
 	}
 
 	[Fact]
