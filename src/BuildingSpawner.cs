@@ -43,7 +43,7 @@ public class BuildingSpawner : MonoBehaviour
 
         // The ray starts 50 units above the spot and runs 100 units down. Any hit on LayerHitMask
         // layers within that span marks the spot taken.
-        if (Physics.Raycast(position + offsetVector, longerDownVector, out hit, 100f, (int)LayerHitMask))
+        if (Physics.Raycast(position + offsetVector, longerDownVector, out hit, 100f, LayerHitMask))
         {
             free = false;
         }

@@ -16,7 +16,7 @@ public class FireTruckScript : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
-		LadderInstance = (GameObject)Instantiate(LadderPrefab, LadderSpawnPoint.position, LadderSpawnPoint.rotation);
+		LadderInstance = Instantiate(LadderPrefab, LadderSpawnPoint.position, LadderSpawnPoint.rotation);
 		LadderInstanceTransform = LadderInstance.transform;
 		startRotationEuler = LadderInstanceTransform.rotation.eulerAngles;
 	}
