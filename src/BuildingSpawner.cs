@@ -27,8 +27,7 @@ public class BuildingSpawner : MonoBehaviour
     {
         foreach (Transform transformSpot in BuildingSpots)
         {
-            bool next = isAreaNextFree(transformSpot.position);
-            if (next)
+            if (isAreaNextFree(transformSpot.position))
             {
                 spawner.SpawnBuilding(this.transform, transformSpot); 
             }

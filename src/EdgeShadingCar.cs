@@ -17,8 +17,7 @@ public class EdgeShadingCar : MonoBehaviour
 
     public void CarSelectedAsActive()
     {
-        Camera camera = Camera.main;
         // Needs a camera tagged MainCamera that carries EdgeDetection, or this throws.
-        camera.GetComponent<EdgeDetection>().enabled = true;
+        Camera.main.GetComponent<EdgeDetection>().enabled = true;
     }
 }

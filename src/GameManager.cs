@@ -194,8 +194,7 @@ public class GameManager : MonoBehaviour {
 
 
 		if (Application.platform != RuntimePlatform.WebGLPlayer) {
-			var cameraObj = Camera.main;
-			cameraObj.GetComponent<UnityStandardAssets.ImageEffects.Antialiasing> ().enabled = true;
+			Camera.main.GetComponent<UnityStandardAssets.ImageEffects.Antialiasing> ().enabled = true;
 		}
 
 		MaybeStartMusic ();
@@ -464,8 +463,7 @@ public class GameManager : MonoBehaviour {
 		int cnt = PlayerPrefs.GetInt ("PlayCount",0)  + 1 ;
 		PlayerPrefs.SetInt("PlayCount",cnt);
 	
-		string eventName = "gameOver";
-		Analytics.CustomEvent(eventName,new Dictionary<string,object>()
+		Analytics.CustomEvent("gameOver",new Dictionary<string,object>()
 			{
 				{ "driftPoints", (int) Score},
 				{ "replays", cnt},
