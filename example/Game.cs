@@ -225,7 +225,7 @@ public static class Game {
 		gm.MusicButton = Hidden("MusicButton", ui).AddComponent<Image>();
 		gm.MusicOn = new Sprite { name = "MusicOn" };
 		gm.MusicOff = new Sprite { name = "MusicOff" };
-		gm.Lives = Enumerable.Range(0, 5).Select(i => Make("Life" + i, ui).transform).ToArray();
+		gm.Lives = Enumerable.Range(0, gm.MaxLives).Select(i => Make("Life" + i, ui).transform).ToArray();
 		gm.CarCrashedParticleEmiter = Hidden("CrashParticles", gm.Car).transform;
 		gm.CarSpawnPosition = Make("CarSpawnPosition").transform;
 		gm.BumpAudioObject = Make("BumpSound").AddComponent<AudioSource>();
